@@ -69,6 +69,7 @@ public partial class CityScript : MonoBehaviour, CityEventsHandler {
 	public float gravityFactor = 500f;
 	public float mass = 100f;
 	public int freq = 500;
+	private int stuffCount = 0;
 
 	// Use this for initialization
 	void Start () {
@@ -78,6 +79,8 @@ public partial class CityScript : MonoBehaviour, CityEventsHandler {
 		this.original_rotation = this.transform.localRotation;
     this.origin = new GameObject();
     this.origin.transform.position = this.getPosition(21, 21, 1);
+    // the map hangs under the city object, so it turns with it while the city runs
+    this.origin.transform.SetParent(this.transform, true);
     Camera.main.transform.position = new Vector3(0, 20, 0);
     
     Camera.main.transform.LookAt(this.origin.transform);
@@ -1034,6 +1037,14 @@ public partial class CityScript : MonoBehaviour, CityEventsHandler {
         return clip;
     }
     
+    private T loadAsset<T>(string path) where T : UnityEngine.Object {
+        // Models are cached by path as clips are in loadClip, so each resource is loaded only once.
+        if (!this.assets.ContainsKey(path)) {
+            this.assets[path] = Resources.Load<T>(path);
+        }
+        return this.assets[path] as T;
+    }
+
     private void checkTechLevelAndDockyardSize() {
       // fet red border sprite
       Sprite sprite = Resources.Load<Sprite>(this.dockyardSize != -1 ? "ui_button_border_green" : "ui_button_border");
@@ -1119,5 +1130,22 @@ public partial class CityScript : MonoBehaviour, CityEventsHandler {
     }
 
     public void onStuff(int fromx, int fromy, int tox, int toy, PrimitiveType type, Color color, string text) {
+        // Only one transfer in freq is shown, so the map is not flooded with cubes.
+        if (this.stuffCount++ % this.freq != 0) {
+            return;
+        }
+        Vector3 from = this.grid[fromx, fromy].transform.position;
+        Vector3 to = this.grid[tox, toy].transform.position;
+
+        GameObject stuff = GameObject.CreatePrimitive(type);
+        stuff.name = text;
+        stuff.GetComponent<Renderer>().material.color = color;
+        stuff.transform.position = from + Vector3.up;
+
+        // thrown toward the taking cell, and up so that it arcs over the map
+        Rigidbody body = stuff.AddComponent<Rigidbody>();
+        body.mass = this.mass;
+        body.AddForce((to - from).normalized * this.power + Vector3.up * this.gravityFactor);
+        Destroy(stuff, this.timeToDie);
 	}
 }
