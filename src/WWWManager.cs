@@ -45,36 +45,30 @@ public class WWWManager {
 	}
 
 	public IEnumerator player(PlayerData data) {
-		WWW www = new WWW(server + "/player?id=" + this.getPlayerId());
-		yield return www;
-		if (www.error == null) {
-			data.handler(int.Parse(www.text));
-		} else {
-			Debug.Log(www.error);
-		}
+		return this.call("/player?id=" + this.getPlayerId(), text => data.handler(int.Parse(text)));
 	}
 
 	public IEnumerator score(ScoreData data) {
-		WWW www = new WWW(server + "/score?id=" + this.getPlayerId() + "&name=" + WWW.EscapeURL(data.name)
-			+ "&score=" + data.score + "&role=" + WWW.EscapeURL(data.role) + "&difficulty=" + data.difficulty);
-		yield return www;
-		if (www.error == null) {
-			data.handler(int.Parse(www.text));
-		} else {
-			Debug.Log(www.error);
-		}
+		return this.call("/score?id=" + this.getPlayerId() + "&name=" + WWW.EscapeURL(data.name) + "&score=" + data.score
+			+ "&role=" + WWW.EscapeURL(data.role) + "&difficulty=" + data.difficulty, text => data.handler(int.Parse(text)));
 	}
 
 	public IEnumerator leaderboard(LeaderboardData data) {
-		WWW www = new WWW(server + "/leaderboard?start=" + data.start + "&max=" + data.max + "&difficulty=" + data.difficulty);
-		yield return www;
-		if (www.error == null) {
+		return this.call("/leaderboard?start=" + data.start + "&max=" + data.max + "&difficulty=" + data.difficulty, text => {
 			List<ScoreData> scores = new List<ScoreData>();
-			foreach (string line in www.text.Split('\n', StringSplitOptions.RemoveEmptyEntries)) {
+			foreach (string line in text.Split('\n', StringSplitOptions.RemoveEmptyEntries)) {
 				string[] fields = line.Split('\t');
 				scores.Add(new ScoreData { name = fields[0], score = long.Parse(fields[1]), role = fields[2] });
 			}
 			data.handler(scores);
+		});
+	}
+
+	private IEnumerator call(string query, Action<string> handler) {
+		WWW www = new WWW(server + query);
+		yield return www;
+		if (www.error == null) {
+			handler(www.text);
 		} else {
 			Debug.Log(www.error);
 		}

@@ -85,8 +85,9 @@ public class EngineTests {
 		Recorder rec = new Recorder();
 		city.setEventHandler(rec);
 		// parks out of the fire station's reach
-		for (int x = 20; x < 38; x += 2) {
-			for (int y = 20; y < 38; y += 4) MapEdit.editMap(city, x, y, 92);
+		city.total_money = 1000000;
+		for (int x = 20; x < 38; x++) {
+			for (int y = 20; y < 38; y++) MapEdit.editMap(city, x, y, 92);
 		}
 		for (int month = 0; month < 100 && (month < 2 || !rec.seen.Contains("fire")); month++) {
 			for (int i = 0; i < 100; i++) Engine.do_time_step(city);
