@@ -155,7 +155,9 @@ public class Game {
                 LeanTouch.Tap(Input.mousePosition, true);
                 break;
             case "type":
-                this.popup.leaderboardPnel.nameText.text = rest;
+                InputField field = this.popup.leaderboardPnel.nameText;
+                if (!field.gameObject.activeInHierarchy) throw new ArgumentException("no name field on screen");
+                field.text = rest;
                 break;
             case "quit":
                 PlayerLoop.Quit();
