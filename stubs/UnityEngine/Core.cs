@@ -151,7 +151,6 @@ public class Transform : Component {
 	public Transform GetChild(int index) => kids[index];
 	public Vector3 right => rotation * Vector3.right;
 	public Vector3 up => rotation * Vector3.up;
-	public Vector3 forward => rotation * Vector3.forward;
 
 	public void SetParent(Transform parent, bool worldPositionStays = true) {
 		var (wp, wr, ws) = (position, rotation, lossy);
@@ -182,7 +181,6 @@ public class Transform : Component {
 		v = Quaternion.Inverse(lr) * (v - lp);
 		return new Vector3(v.x / ls.x, v.y / ls.y, v.z / ls.z);
 	}
-	public Vector3 InverseTransformDirection(Vector3 d) => Quaternion.Inverse(rotation) * d;
 }
 
 // Counted in double so that long runs do not drift.
@@ -266,19 +264,14 @@ public static class PlayerLoop {
 		PlayerPrefs.Save();
 	}
 
-	public static void Pause(bool paused) {
-		foreach (var b in All<MonoBehaviour>().ToList()) Call(b, "OnApplicationPause", paused);
-	}
-
 	// Finds the message method, public or private, on the behaviour's class or a base of it.
-	static void Call(MonoBehaviour b, string name, params object[] args) {
+	static void Call(MonoBehaviour b, string name) {
 		var t = b.GetType();
 		if (!found.TryGetValue((t, name), out var m)) {
-			var types = args.Select(a => a.GetType()).ToArray();
 			for (var s = t; m == null && s != typeof(MonoBehaviour); s = s.BaseType)
-				m = s.GetMethod(name, Any | BindingFlags.DeclaredOnly, null, types, null);
+				m = s.GetMethod(name, Any | BindingFlags.DeclaredOnly, null, Type.EmptyTypes, null);
 			found[(t, name)] = m;
 		}
-		m?.Invoke(b, BindingFlags.DoNotWrapExceptions, null, args, null);
+		m?.Invoke(b, BindingFlags.DoNotWrapExceptions, null, null, null);
 	}
 }

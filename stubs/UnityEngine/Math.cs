@@ -1,6 +1,5 @@
 // Stand-in for Unity's engine API (not Unity): vectors, quaternion, colour, rect and Mathf.
 using System;
-using System.Globalization;
 
 namespace UnityEngine;
 
@@ -9,7 +8,6 @@ public struct Vector2 {
 	public Vector2(float x, float y) { this.x = x; this.y = y; }
 	public static Vector2 zero => new(0, 0);
 	public static Vector2 operator -(Vector2 a) => new(-a.x, -a.y);
-	public static Vector2 operator +(Vector2 a, Vector2 b) => new(a.x + b.x, a.y + b.y);
 	public static Vector2 operator -(Vector2 a, Vector2 b) => new(a.x - b.x, a.y - b.y);
 	public static Vector2 operator *(Vector2 a, float f) => new(a.x * f, a.y * f);
 	public static implicit operator Vector3(Vector2 v) => new(v.x, v.y);
@@ -24,9 +22,7 @@ public struct Vector3 {
 	public static Vector3 up => new(0, 1, 0);
 	public static Vector3 down => new(0, -1, 0);
 	public static Vector3 right => new(1, 0, 0);
-	public static Vector3 left => new(-1, 0, 0);
 	public static Vector3 forward => new(0, 0, 1);
-	public static Vector3 back => new(0, 0, -1);
 	public static Vector3 operator +(Vector3 a, Vector3 b) => new(a.x + b.x, a.y + b.y, a.z + b.z);
 	public static Vector3 operator -(Vector3 a, Vector3 b) => new(a.x - b.x, a.y - b.y, a.z - b.z);
 	public static Vector3 operator -(Vector3 a) => new(-a.x, -a.y, -a.z);
@@ -39,7 +35,6 @@ public struct Vector3 {
 	public static Vector3 Cross(Vector3 a, Vector3 b) => new(a.y * b.z - a.z * b.y, a.z * b.x - a.x * b.z, a.x * b.y - a.y * b.x);
 	public static Vector3 Scale(Vector3 a, Vector3 b) => new(a.x * b.x, a.y * b.y, a.z * b.z);
 	public static float Distance(Vector3 a, Vector3 b) => (a - b).magnitude;
-	public override string ToString() => string.Format(CultureInfo.InvariantCulture, "({0:F1}, {1:F1}, {2:F1})", x, y, z);
 }
 
 public struct Quaternion {

@@ -49,7 +49,6 @@ public static class PlayerPrefs {
 	public static int GetInt(string key, int defaultValue = 0) => int.TryParse(GetString(key), out var v) ? v : defaultValue;
 	public static void SetInt(string key, int value) => D[key] = value.ToString();
 	public static void DeleteKey(string key) => D.Remove(key);
-	public static void DeleteAll() => D.Clear();
 	public static void Save() => File.WriteAllLines(FilePath, D.Select(p => Uri.EscapeDataString(p.Key) + "=" + Uri.EscapeDataString(p.Value)));
 }
 
@@ -116,9 +115,8 @@ public class AudioClip : Object { }
 
 public class AudioSource : Behaviour {
 	public AudioClip clip;
-	public bool isPlaying { get; private set; }
-	public void Play() => isPlaying = clip;
-	public void Stop() => isPlaying = false;
+	public void Play() { }
+	public void Stop() { }
 }
 
 public class Material : Object {
