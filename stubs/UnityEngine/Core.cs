@@ -126,10 +126,9 @@ public class MonoBehaviour : Behaviour {
 	internal bool started;
 
 	public Coroutine StartCoroutine(IEnumerator routine) {
-		var c = new Coroutine { owner = this };
-		c.stack.Push(routine);
+		var c = new Coroutine { owner = this, routine = routine };
 		c.Step();
-		if (c.stack.Count > 0) PlayerLoop.cos.Add(c);
+		if (!c.done) PlayerLoop.cos.Add(c);
 		return c;
 	}
 }
@@ -187,7 +186,6 @@ public class Transform : Component {
 public static class Time {
 	internal static double now;
 	public static float time => (float)now;
-	public static float deltaTime { get; internal set; }
 }
 
 public class YieldInstruction { }
@@ -197,24 +195,21 @@ public class WaitForSeconds : YieldInstruction {
 	public WaitForSeconds(float seconds) => this.seconds = seconds;
 }
 
-// A stack of enumerators: a yielded IEnumerator runs nested, its parent waits for it.
+// Resumes on a later frame than it yielded, or once its WaitForSeconds has run out.
 public class Coroutine : YieldInstruction {
 	internal MonoBehaviour owner;
-	internal Stack<IEnumerator> stack = new();
+	internal IEnumerator routine;
+	internal bool done;
 	object wait;
 	int frame;
 	double at;
 
 	internal bool Ready => wait is WaitForSeconds w ? Time.now + 1e-4 >= at + w.seconds
-		: wait is Coroutine c ? c.stack.Count == 0 : frame < PlayerLoop.frame;
+		: frame < PlayerLoop.frame;
 
 	internal void Step() {
-		while (stack.Count > 0) {
-			var e = stack.Peek();
-			if (!e.MoveNext()) stack.Pop();
-			else if (e.Current is IEnumerator n) stack.Push(n);
-			else { (wait, frame, at) = (e.Current, PlayerLoop.frame, Time.now); return; }
-		}
+		if (routine.MoveNext()) (wait, frame, at) = (routine.Current, PlayerLoop.frame, Time.now);
+		else done = true;
 	}
 }
 
@@ -232,15 +227,14 @@ public static class PlayerLoop {
 	public static void Frame(float dt = 0.1f) {
 		Sweep();
 		frame++;
-		Time.deltaTime = dt;
 		Time.now += dt;
 		var bs = All<MonoBehaviour>().ToList();
 		foreach (var b in bs) if (b && b.isActiveAndEnabled && !b.started) { b.started = true; Call(b, "Start"); }
 		foreach (var b in bs) if (b && b.isActiveAndEnabled && b.started) Call(b, "Update");
 		foreach (var c in cos.ToArray())
-			if (!c.owner || !c.owner.gameObject.activeInHierarchy) c.stack.Clear();
+			if (!c.owner || !c.owner.gameObject.activeInHierarchy) c.done = true;
 			else if (c.Ready) c.Step();
-		cos.RemoveAll(c => c.stack.Count == 0);
+		cos.RemoveAll(c => c.done);
 		foreach (var r in All<Rigidbody>().ToList()) r.Move(dt);
 		Sweep();
 	}
