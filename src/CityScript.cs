@@ -742,13 +742,14 @@ public partial class CityScript : MonoBehaviour, CityEventsHandler {
         // deserialise.
         if (isnew || !LoadCity()) {
           this.city = InitGame.new_city(false);
+          isnew = true;
         }
 
         // intit player
         doPlayer();
 
         // set load time
-        this.cityLoadTime = (long) this.city.real_time;
+        this.cityLoadTime = this.city.real_time - (long) (Time.time * 1000);
         
         // The handler is set again on every load, because the City object is replaced.
         this.city.setEventHandler(this);

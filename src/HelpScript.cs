@@ -12,10 +12,10 @@ public class HelpScript : MonoBehaviour {
 	public GameObject hudAsset;
 	
 	/// <summary>
-	/// Viewport rects are normalised 0..1 screen fractions; portrait starts at y 0.8 with height
-	/// 0.4, so the top half of the view lies above the screen edge.
+	/// Viewport rects are normalised 0..1 screen fractions; both views end at the top edge of the
+	/// screen.
 	/// </summary>
-	private Rect portraitRec = new Rect (0, 0.8f, 0.4f, 0.4f);
+	private Rect portraitRec = new Rect (0, 0.8f, 0.4f, 0.2f);
 	private Rect landscapeRec = new Rect(0, 0.6f, 0.3f, 0.4f);
 	
 	// Use this for initialization
