@@ -614,7 +614,7 @@ public partial class CityScript : MonoBehaviour, CityEventsHandler {
     }
 
     private IEnumerator adsErrCoroutine(string error) {
-        WWW www = new WWW("http://stats-server.example/greencity/aderr?err=" + error + "&os=" + SystemInfo.operatingSystem);
+        WWW www = new WWW("http://stats-server.example/greencity/aderr?err=" + WWW.EscapeURL(error) + "&os=" + WWW.EscapeURL(SystemInfo.operatingSystem));
         yield return www;
         
         Debug.Log(www.text);    
