@@ -252,11 +252,9 @@ public partial class CityScript : MonoBehaviour, CityEventsHandler {
         RaycastHit hit;
 
         if (Physics.Raycast(ray, out hit, 1000.0f)) {
-            Vector3 p = hit.point;
             // The collider sits on the dock root and the AssetScript is on its first child, as set
             // up in fillGrid.
-            AssetScript result = hit.collider.transform.GetChild(0).GetComponent<AssetScript>();
-            return result;
+            return hit.collider.transform.GetChild(0).GetComponent<AssetScript>();
         } else {
           return null;
         }
@@ -549,8 +547,7 @@ public partial class CityScript : MonoBehaviour, CityEventsHandler {
 			  try {
 				  Engine.do_time_step(this.city);
 			  } catch (MessageByException e) {
-                  MessageByException exe = (MessageByException)e;
-                  this.showMessage(exe.Message, PopupScript.PopupType.INFO);
+                  this.showMessage(e.Message, PopupScript.PopupType.INFO);
 			  }
 
 			  // update city info
@@ -651,12 +648,11 @@ public partial class CityScript : MonoBehaviour, CityEventsHandler {
 	
 	// get position in local coordinates
 	private Vector3 getPosition(int atX, int atY, int size) {
-		Vector3 result = new Vector3(
+		return new Vector3(
 			atX,
 			0,
 			atY
 			);
-		return result;
 	}
 	
 	// update infotext
@@ -976,11 +972,6 @@ public partial class CityScript : MonoBehaviour, CityEventsHandler {
                     StartCoroutine(playSoundCoroutine("sounds/Build1"));
                 }
             } else {
-                int group = Group.get_group_of_type(help.type);
-                string groupName = Group.main_groups[group].name;
-
-                TextAsset text = Resources.Load("help/" + help.file) as TextAsset;
-
                 this.showHelp(help);
 
                 // sound new build
