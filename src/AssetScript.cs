@@ -112,10 +112,10 @@ public class AssetScript : MonoBehaviour {
     /// its group falls back to that group's default path.
     /// </summary>
     public static string getAsset(engine.City city, int x, int y) {
-        int i = city.map.group[x, y];
-        int j = city.map.type[x, y];
+        int group = city.map.group[x, y];
+        int type = city.map.type[x, y];
 
-        switch (i) {
+        switch (group) {
             case 38: {
                 return "residences/residence4";
             }
@@ -153,7 +153,7 @@ public class AssetScript : MonoBehaviour {
                 return "hospital";
             }
             case 14: {
-                switch (j) {
+                switch (type) {
                     case 270: {
                         return "commune/commune0";
                     }
@@ -161,7 +161,7 @@ public class AssetScript : MonoBehaviour {
                 return "commune/commune";
             }
             case 29: {
-                switch (j) {
+                switch (type) {
                     case 210: {
                         return "pottery/pottery0";
                     }
@@ -169,7 +169,7 @@ public class AssetScript : MonoBehaviour {
                 return "pottery/pottery";
             }
             case 27: {
-                switch (j) {
+                switch (type) {
                     case 202: {
                         return "blacksmith/blacksmith";
                     }
@@ -177,7 +177,7 @@ public class AssetScript : MonoBehaviour {
                 return "blacksmith/blacksmith1";
             }
             case 12: {
-                switch (j) {
+                switch (type) {
                     case 315: {
                         return "industry/industry0";
                     }
@@ -185,7 +185,7 @@ public class AssetScript : MonoBehaviour {
                 return "industry/industry1";
             }
             case 28: {
-                switch (j) {
+                switch (type) {
                     case 162: {
                         return "mill/mill";
                     }
@@ -193,7 +193,7 @@ public class AssetScript : MonoBehaviour {
                 return "mill/mill1";
             }
             case 5: {
-                switch (j) {
+                switch (type) {
                     case 332: {
                         return "farm/farm0";
                     }
@@ -227,7 +227,7 @@ public class AssetScript : MonoBehaviour {
                 return "farm/farm1";
             }
             case 16: {
-                switch (j) {
+                switch (type) {
                     case 261:
                     case 262: {
                         return "tips/tips1";
@@ -270,7 +270,7 @@ public class AssetScript : MonoBehaviour {
                 return "land/tree3_" + (engine.Util.rand() % 5 == 0 ? "1" : "0");
             }
             case 15: {
-                switch (j) {
+                switch (type) {
                     case 150: {
                         return "oremine/oremine";
                     }
@@ -293,7 +293,7 @@ public class AssetScript : MonoBehaviour {
                 return "oremine/oremine";
             }
             case 8: {
-                switch (j) {
+                switch (type) {
                     case 100: {
                         return "coalmine/coalmine";
                     }
@@ -301,7 +301,7 @@ public class AssetScript : MonoBehaviour {
                 return "coalmine/coalmine1";
             }
             case 21: {
-                switch (j) {
+                switch (type) {
                     case 236: {
                         return "water/water_lurd";
                     }
@@ -351,7 +351,7 @@ public class AssetScript : MonoBehaviour {
                 return "water/water";
             }
             case 7: {
-                switch (j) {
+                switch (type) {
                     // Plain track types 80 to 90 and bridge types 369 to 376 both take their
                     // suffix from the neighbour mask. Any other type gets the four-way model.
                     case 80:
@@ -385,7 +385,7 @@ public class AssetScript : MonoBehaviour {
                 return getTrackBridge(city, x, y);
             }
             case 11: {
-                switch (j) {
+                switch (type) {
                     // Roads mirror track: types 130 to 140 are plain, 381 to 390 are bridges.
                     case 130:
                     case 131:
@@ -420,7 +420,7 @@ public class AssetScript : MonoBehaviour {
                 return getRoadBridge(city, x, y);
             }
             case 30: {
-                switch (j) {
+                switch (type) {
                     case 250: {
                         return "firestation/firestation";
                     }
@@ -458,7 +458,7 @@ public class AssetScript : MonoBehaviour {
                 return "windmill";
             }
             case 25: {
-                switch (j) {
+                switch (type) {
                     case 93:
                         return "monument/monument0";
                     case 94:
