@@ -264,10 +264,10 @@ public partial class CityScript : MonoBehaviour, CityEventsHandler {
 	private AssetScript[,] buildGrid() {
 		// The grid is indexed [x, y]. One multi-cell asset takes up every cell of its footprint
 		// with the same script.
-		this.grid = new AssetScript[40, 40];
+		this.grid = new AssetScript[Map.SIZE, Map.SIZE];
 
-		for (int y = 0; y < 40; y++) {
-			for (int x = 0; x < 40; x++) {
+		for (int y = 0; y < Map.SIZE; y++) {
+			for (int x = 0; x < Map.SIZE; x++) {
 				int group = this.city.map.group[x, y];
 				// Cells of group 35 get no asset of their own.
 				if (group == 35) continue;
@@ -283,8 +283,8 @@ public partial class CityScript : MonoBehaviour, CityEventsHandler {
 	private void clearGrid() {
 		if (this.grid == null) return;
 
-		for (int y = 0; y < 40; y++) {
-			for (int x = 0; x < 40; x++) {
+		for (int y = 0; y < Map.SIZE; y++) {
+			for (int x = 0; x < Map.SIZE; x++) {
 				// Every cell of a multi-cell asset refers to the same script, so the first visit
 				// destroys its root and later cells are cleared by the null check. Index order is
 				// [y, x] here and [x, y] elsewhere; both work only because the grid is square.
@@ -392,7 +392,7 @@ public partial class CityScript : MonoBehaviour, CityEventsHandler {
 		for (int dy = -1; dy <= size; dy++) {
 			for (int dx = -1; dx <= size; dx++) {
 				if (dy == 0 && dx == 0) continue; // main asset already done
-				if ((x + dx) >= 40 || (y + dy) >= 40) continue;
+				if ((x + dx) >= Map.SIZE || (y + dy) >= Map.SIZE) continue;
 				// Multi-cell neighbours are skipped, because rebuilding from one of their cells
 				// would misplace them.
 				if (this.grid[x + dx, y + dy] && this.grid[x + dx, y + dy].size != 1) continue;
@@ -515,8 +515,8 @@ public partial class CityScript : MonoBehaviour, CityEventsHandler {
 			}
 		} else {
 			this.toggledMap = !this.toggledMap;
-			for (int y = 0; y < 40; y++) {
-				for (int x = 0; x < 40; x++) {
+			for (int y = 0; y < Map.SIZE; y++) {
+				for (int x = 0; x < Map.SIZE; x++) {
 					if (this.grid[x, y] && this.grid[x, y].asset && this.grid[x, y].x == x && this.grid[x, y].y == y ) {
 						if (this.toggledMap || this.grid[x, y] == this.hovered) {
 							this.grid[x, y].sharpen();	
@@ -844,8 +844,8 @@ public partial class CityScript : MonoBehaviour, CityEventsHandler {
       // touch the last row or column either.
       if (atX == 0 ||
           atY == 0 ||
-          atX + size >= 40 ||
-          atY + size >= 40) {
+          atX + size >= Map.SIZE ||
+          atY + size >= Map.SIZE) {
         return false;
       }
 
