@@ -49,7 +49,7 @@ public class GameTests : IDisposable {
         Assert.Contains("Welcome", game.screen());
         Assert.True(game.city.city.population > 0);
         AssetScript[,] grid = field<AssetScript[,]>(game.city, "grid");
-        for (int x = 0; x < 40; x++) for (int y = 0; y < 40; y++) Assert.NotNull(grid[x, y]);
+        for (int x = 0; x < Map.SIZE; x++) for (int y = 0; y < Map.SIZE; y++) Assert.NotNull(grid[x, y]);
     }
 
     [Fact]
