@@ -1,4 +1,4 @@
-// Starts the game as the phone would, then reads the commands of design.md, one a line, and prints
+// Starts the game as the phone would, then reads the README's commands, one a line, and prints
 // the screen after each.
 using System;
 

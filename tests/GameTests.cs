@@ -8,7 +8,7 @@ using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
 
-// The jobs of the game, through CityScript in the scene the example builds.
+// What the game does, through CityScript in the scene the example builds.
 public class GameTests : IDisposable {
     readonly string dataPath = Path.Combine(Path.GetTempPath(), "citytest-" + Guid.NewGuid().ToString("N"));
 

@@ -161,7 +161,8 @@ public static class Resources {
 		return o is null ? null : cache[path] = o;
 	}
 
-	// The placeholder format of design.md; the template is taken out of the scene.
+	// A placeholder prefab: a line a component, then its fields; a bare name is a child object and
+	// name=value sets a value. The template is taken out of the scene.
 	static GameObject Prefab(string file, string name) {
 		var root = new GameObject(name);
 		var made = new List<GameObject> { root };
